@@ -333,6 +333,7 @@ namespace KBiHmodaBD
 
             var proxyFactory = new KactusDiscovery.ServiceWrapper<ServiceReference.IKBiHmodaWCF>(valueA, valueB);
             com = proxyFactory.Channel;
+            ((System.ServiceModel.IClientChannel)com).Faulted += OnChannelFaulted;
 
         }
         private void OnChannelFaulted(object sender, EventArgs e) { }
