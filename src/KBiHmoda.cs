@@ -53,32 +53,20 @@ namespace KBiHmodaBD
                 // no retry because the server answered.
                 throw new COMException(es.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (System.ServiceModel.CommunicationException es)
             {
-                // The connection dropped: rebuild the channel, log in again and retry once. A
-                // second failure here is not caught and reaches the caller as is.
+                // The connection dropped: rebuild the channel and log in again, but do not send the
+                // delta again, because the first call may have reached the server and been applied.
                 InicializaServer();
 
-                // Retrying an update can apply the same delta twice if the first call reached the
-                // server before the connection broke.
-                oResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (oResult == null)
-                    return DBNull.Value;
-                else
-                    return oResult;
+                throw new COMException(es.Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException es)
             {
-                // Timeouts get the same single reconnect and retry as a dropped connection.
+                // Timeouts get the same reconnect, without sending the delta again.
                 InicializaServer();
 
-                oResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (oResult == null)
-                    return DBNull.Value;
-                else
-                    return oResult;
+                throw new COMException(es.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -324,12 +312,15 @@ namespace KBiHmodaBD
         #region Inicializador del Channel
         /// <summary>
         /// The endpoint values are kept before the channel is built, so a later reconnect uses the
-        /// same ones. Each call replaces com without closing the previous channel.
+        /// same ones. Each call aborts the previous channel before replacing com.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+
+            if (com != null)
+                ((System.ServiceModel.IClientChannel)com).Abort();
 
             var proxyFactory = new KactusDiscovery.ServiceWrapper<ServiceReference.IKBiHmodaWCF>(valueA, valueB);
             com = proxyFactory.Channel;
@@ -595,29 +586,19 @@ namespace KBiHmodaBD
             {
                 throw new COMException(es.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (System.ServiceModel.CommunicationException es)
             {
-                // The failed call's out values are not used; the input is cast again and the call
-                // retried once after logging in again.
+                // The channel is rebuilt and the login replayed, but the statement is not run again,
+                // because the first call may have reached the server and changed data.
                 InicializaServer();
 
-                object[] i_arrParams = (object[])pDataIN;
-                object[] arrOutParams;
-                int intResult = com.EjecutarSQL(i_arrParams, out arrOutParams, out pStError);
-
-                pDataOUT = arrOutParams;
-                return intResult;
+                throw new COMException(es.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException es)
             {
                 InicializaServer();
 
-                object[] i_arrParams = (object[])pDataIN;
-                object[] arrOutParams;
-                int intResult = com.EjecutarSQL(i_arrParams, out arrOutParams, out pStError);
-
-                pDataOUT = arrOutParams;
-                return intResult;
+                throw new COMException(es.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

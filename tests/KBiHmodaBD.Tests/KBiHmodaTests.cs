@@ -74,6 +74,11 @@ namespace KBiHmodaBD.Tests
             Assert.Equal(1, bridge.EjecutarSQL(new object[] { "SELEC 1" }, out object filas, out string error));
             Assert.Empty((object[])filas);
             Assert.Contains("syntax error", error);
+
+            // The reply is too large for the client, so the call fails after the insert ran: it is
+            // reported and not run again.
+            Assert.Throws<COMException>(() => bridge.EjecutarSQL(new object[] { "INSERT INTO clientes (nombre) VALUES (printf('%.70000c', 'x')) RETURNING nombre" }, out _, out _));
+            Assert.Equal(3, Sql("SELECT id FROM clientes").Length);
         }
 
         [Fact]
@@ -117,6 +122,13 @@ namespace KBiHmodaBD.Tests
             var mensajes = (object[])bridge.AS_ApplyUpdates("clientes", delta, -1, out errores, ref owner);
             Assert.Equal(1, errores);
             Assert.Contains("NOT NULL", (string)mensajes[0]);
+
+            // OwnerData comes back too large for the client after the delta was applied: the delta
+            // is not sent again.
+            object grande = new string('x', 70000);
+            delta = new object[] { new object[] { null, "Ana" } };
+            Assert.Throws<COMException>(() => bridge.AS_ApplyUpdates("clientes", delta, -1, out _, ref grande));
+            Assert.Single(Sql("SELECT id FROM clientes WHERE id > 5"));
         }
 
         [Fact]
@@ -201,11 +213,13 @@ namespace KBiHmodaBD.Tests
 
             servidor.Stop();
             servidor.Start();
+            var error = Assert.Throws<COMException>(() => Sql("SELECT * FROM clientes"));
+            Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", error.Message);
             Assert.Equal(2, Sql("SELECT * FROM clientes").Length);
 
             servidor.Stop();
             servidor.Start();
-            var error = Assert.Throws<COMException>(() => bridge.Generic(new object[] { "a" }, out _));
+            error = Assert.Throws<COMException>(() => bridge.Generic(new object[] { "a" }, out _));
             Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", error.Message);
         }
 
