@@ -16,7 +16,7 @@ namespace KBiHmodaBD
         /// Must be called first: it builds the service channel, and the values are kept so the
         /// bridge can reconnect on its own.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 		
 		/// <summary>
 		/// Call after Set_Appserver. Its input is kept and replayed each time the bridge

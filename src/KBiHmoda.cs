@@ -26,11 +26,11 @@ namespace KBiHmodaBD
         private object g_data_out;
         private string g_Txterror;
         /// <summary>
-        /// Together with g_valueB, the arguments last passed to Set_Appserver, replayed by
+        /// Together with g_port, the arguments last passed to Set_Appserver, replayed by
         /// InicializaServer to build a new channel.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -297,7 +297,7 @@ namespace KBiHmodaBD
         /// </summary>
         private void InicializaServer()
         {   
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             // A result of 1 counts as a failed login and is raised with the service's error text.
             // A communication error inside ProgramLogin returns 0, so the retry still goes ahead.
@@ -314,15 +314,15 @@ namespace KBiHmodaBD
         /// The endpoint values are kept before the channel is built, so a later reconnect uses the
         /// same ones. Each call aborts the previous channel before replacing com.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             if (com != null)
                 ((System.ServiceModel.IClientChannel)com).Abort();
 
-            var proxyFactory = new KactusDiscovery.ServiceWrapper<ServiceReference.IKBiHmodaWCF>(valueA, valueB);
+            var proxyFactory = new KactusDiscovery.ServiceWrapper<ServiceReference.IKBiHmodaWCF>(host, port);
             com = proxyFactory.Channel;
             ((System.ServiceModel.IClientChannel)com).Faulted += OnChannelFaulted;
 

@@ -8,13 +8,12 @@ namespace KactusDiscovery
     public class ServiceWrapper<T>
     {
         /// <summary>
-        /// valueA is the application server's host name and valueB its TCP port; the service is
-        /// reached at net.tcp://valueA:valueB/ followed by the contract's name.
+        /// The service is reached at net.tcp://host:port/ followed by the contract's name.
         /// </summary>
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress(string.Format("net.tcp://{0}:{1}/{2}", valueA, valueB, typeof(T).Name)));
+                new EndpointAddress(string.Format("net.tcp://{0}:{1}/{2}", host, port, typeof(T).Name)));
             Channel = factory.CreateChannel();
         }
 
