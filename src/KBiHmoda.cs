@@ -66,7 +66,7 @@ namespace KBiHmodaBD
                 // Timeouts get the same reconnect, without sending the delta again.
                 InicializaServer();
 
-                throw new COMException(es.GetType().FullName + Message);
+                throw new COMException(es.GetType().FullName + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -169,8 +169,8 @@ namespace KBiHmodaBD
             catch (TimeoutException es)
             {
                 // Unlike AS_GetRecords, a timeout here is not retried; the caller gets the type
-                // name followed by the inactivity message in Message.
-                throw new COMException(es.GetType().FullName + Message);
+                // name followed by InactivityMessage.
+                throw new COMException(es.GetType().FullName + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -196,7 +196,7 @@ namespace KBiHmodaBD
             }
             catch (TimeoutException es)
             {
-                throw new COMException(es.GetType().FullName + Message);
+                throw new COMException(es.GetType().FullName + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -222,7 +222,7 @@ namespace KBiHmodaBD
             }
             catch (TimeoutException es)
             {
-                throw new COMException(es.GetType().FullName + Message);
+                throw new COMException(es.GetType().FullName + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -248,7 +248,7 @@ namespace KBiHmodaBD
             }
             catch (TimeoutException es)
             {
-                throw new COMException(es.GetType().FullName + Message);
+                throw new COMException(es.GetType().FullName + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -274,7 +274,7 @@ namespace KBiHmodaBD
             }
             catch (TimeoutException es)
             {
-                throw new COMException(es.GetType().FullName + Message);
+                throw new COMException(es.GetType().FullName + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -286,7 +286,7 @@ namespace KBiHmodaBD
         /// Message shown to the user when a timeout or dropped connection is reported without a
         /// retry.
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KBiHmoda() { }
 
@@ -419,11 +419,11 @@ namespace KBiHmodaBD
             {
                 // Generic is never retried; a lost connection is reported as the inactivity
                 // message.
-                throw new COMException(es.GetType().FullName + Message);
+                throw new COMException(es.GetType().FullName + InactivityMessage);
             }
             catch (TimeoutException es)
             {
-                throw new COMException(es.GetType().FullName + Message);
+                throw new COMException(es.GetType().FullName + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -445,11 +445,11 @@ namespace KBiHmodaBD
             }
             catch (System.ServiceModel.CommunicationException es)
             {
-                throw new COMException(es.GetType().FullName + "  " + Message);
+                throw new COMException(es.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException es)
             {
-                throw new COMException(es.GetType().FullName + "  " + Message);
+                throw new COMException(es.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -470,11 +470,11 @@ namespace KBiHmodaBD
             }
             catch (System.ServiceModel.CommunicationException es)
             {
-                throw new COMException(es.GetType().FullName + "  " + Message);
+                throw new COMException(es.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException es)
             {
-                throw new COMException(es.GetType().FullName + "  " + Message);
+                throw new COMException(es.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -500,11 +500,11 @@ namespace KBiHmodaBD
             }
             catch (System.ServiceModel.CommunicationException es)
             {
-                throw new COMException(es.GetType().FullName + "  " + Message);
+                throw new COMException(es.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException es)
             {
-                throw new COMException(es.GetType().FullName + "  " + Message);
+                throw new COMException(es.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -531,11 +531,11 @@ namespace KBiHmodaBD
             }
             catch (System.ServiceModel.CommunicationException es)
             {
-                throw new COMException(es.GetType().FullName + "  " + Message);
+                throw new COMException(es.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException es)
             {
-                throw new COMException(es.GetType().FullName + "  " + Message);
+                throw new COMException(es.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -558,11 +558,11 @@ namespace KBiHmodaBD
             }
             catch (System.ServiceModel.CommunicationException es)
             {
-                throw new COMException(es.GetType().FullName + "  " + Message);
+                throw new COMException(es.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException es)
             {
-                throw new COMException(es.GetType().FullName + "  " + Message);
+                throw new COMException(es.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -592,13 +592,13 @@ namespace KBiHmodaBD
                 // because the first call may have reached the server and changed data.
                 InicializaServer();
 
-                throw new COMException(es.GetType().FullName + "  " + Message);
+                throw new COMException(es.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException es)
             {
                 InicializaServer();
 
-                throw new COMException(es.GetType().FullName + "  " + Message);
+                throw new COMException(es.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception e)
             {
