@@ -322,8 +322,7 @@ namespace KBiHmodaBD
             if (com != null)
                 ((System.ServiceModel.IClientChannel)com).Abort();
 
-            var proxyFactory = new KactusDiscovery.ServiceWrapper<ServiceReference.IKBiHmodaWCF>(host, port);
-            com = proxyFactory.Channel;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKBiHmodaWCF>(host, port).Channel;
             ((System.ServiceModel.IClientChannel)com).Faulted += OnChannelFaulted;
 
         }
@@ -521,9 +520,7 @@ namespace KBiHmodaBD
                 // its type name.
                 object[] i_arrParams = (object[])pDataIN;             
 
-                int intResult = com.GenerarRMT(i_arrParams);
-
-                return intResult;
+                return com.GenerarRMT(i_arrParams);
             }
             catch (System.ServiceModel.FaultException es)
             {
